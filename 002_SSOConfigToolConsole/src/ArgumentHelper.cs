@@ -1,0 +1,65 @@
+using System;
+using System.Collections.Generic;
+
+namespace SSOConfigTool.Console
+{
+    /// <summary>
+    /// Parses "-name=value" or "/name=value" switches into a shared static map; keys are
+    /// case-sensitive and kept for the whole process.
+    /// </summary>
+    public class ArgumentHelper
+    {
+        public static Dictionary<string, string> Arguments = new Dictionary<string, string>();
+
+        public static void LoadArguments(string[] args)
+        {
+            // A lone argument containing "?" shows usage and leaves the map empty, so every
+            // HasArgument check then returns false.
+            if (args.Length == 1 && args[0].IndexOf("?") > -1)
+            {
+                ShowUsage();
+                return;
+            }
+
+            foreach (string arg in args)
+            {
+                // Any switchs passed?                    
+                if ((arg.StartsWith("-") || arg.StartsWith("/")) && !arg.Equals("/?"))
+                {
+                    // String is a switch, so decipher it as a switch=argument pair
+                    string[] splitArg = arg.Substring(1).Split('=');
+                    // Only an exact two-part split stores a value; "a=b=c" splits into three parts
+                    // and stores the key "a" with an empty value.
+                    if (splitArg.Length == 2)
+                        // Switch value passed... switch=argument
+                        Arguments.Add(splitArg[0], splitArg[1]);
+                    else
+                        // No argument value for that switch.
+                        Arguments.Add(splitArg[0], string.Empty);
+                }
+                else if (arg.Equals("/?"))
+                {
+                    // Dictionary.Add throws on a repeated key, so passing the same switch twice
+                    // fails with ArgumentException.
+                    Arguments.Add("?", "?");
+                }
+            }
+        }
+
+        public static string GetArgument(string switchName)
+        {
+            // The indexer throws KeyNotFoundException for an absent switch; call HasArgument or
+            // EnsureSwitch first.
+            return Arguments[switchName];
+        }
+
+        public static bool HasArgument(string switchName)
+        {
+            return Arguments.ContainsKey(switchName);
+        }
+
+        private static void ShowUsage()
+        {
+        }
+    }
+}

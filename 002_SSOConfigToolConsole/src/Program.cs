@@ -1,0 +1,117 @@
+using System;
+using System.Linq;
+using SSOConfig;
+
+namespace SSOConfigTool.Console
+{
+    class Program
+    {
+        private struct Switches
+        {
+            public const string ConfigFilePath = "ConfigFilePath";
+            public const string SaveToSSO = "SaveToSSO";
+            public const string GenerateClass = "GenerateClass";
+            public const string GenerateAssembly = "GenerateAssembly";
+            public const string CopyFromSSO = "CopyFromSSO";
+            public const string ClassPath = "ClassPath";
+            public const string AssemblyName = "AssemblyName";
+            public const string ApplicationName = "ApplicationName";
+            public const string Namespace = "Namespace";
+        }
+
+        /// <summary>
+        /// These getters read the map directly and throw if the switch was not passed, so each is
+        /// only read after the matching EnsureSwitch check.
+        /// </summary>
+        private static string ConfigFilePath { get { return ArgumentHelper.GetArgument("ConfigFilePath"); } }
+        private static string ClassPath { get { return ArgumentHelper.GetArgument("ClassPath"); } }
+        private static string AssemblyName { get { return ArgumentHelper.GetArgument("AssemblyName"); } }
+        private static string ApplicationName { get { return ArgumentHelper.GetArgument("ApplicationName"); } }
+        private static string Namespace { get { return ArgumentHelper.GetArgument("Namespace"); } }
+
+        /// <summary>
+        /// Action flags are true on presence alone, so "/SaveToSSO=no" still enables the action.
+        /// </summary>
+        private static bool SaveToSSO { get { return ArgumentHelper.HasArgument("SaveToSSO"); } }
+        private static bool GenerateClass { get { return ArgumentHelper.HasArgument("GenerateClass"); } }
+        private static bool GenerateAssembly { get { return ArgumentHelper.HasArgument("GenerateAssembly"); } }
+        private static bool CopyFromSSO { get { return ArgumentHelper.HasArgument("CopyFromSSO"); } }
+        
+        static void Main(string[] args)
+        {
+            ArgumentHelper.LoadArguments(args);
+
+            // Actions run in this fixed order and several may run in one call, so SaveToSSO writes
+            // the XML to the store before any generation or copy step reads it.
+            if (SaveToSSO)
+            {
+                EnsureSwitch("ConfigFilePath");
+
+                SSOApplication application = SSOApplication.LoadFromXml(ConfigFilePath);
+                application.SaveToSSO();
+            }
+
+            if(GenerateClass)
+            {
+                EnsureSwitch("ClassPath");
+                EnsureSwitch("Namespace");
+                
+                SSOApplication application = GetApplication();
+                ConfigTool.GenerateClass(application, Namespace, ClassPath);
+            }
+
+            if(GenerateAssembly)
+            {
+                EnsureSwitch("AssemblyName");
+                EnsureSwitch("Namespace");
+
+                SSOApplication application = GetApplication();
+                ConfigTool.GenerateAssembly(application, Namespace, AssemblyName);
+            }
+
+            if (CopyFromSSO)
+            {
+                EnsureSwitch("ApplicationName");
+                EnsureSwitch("ConfigFilePath");
+
+                SSOApplication application = SSOApplication.LoadFromSSO(ApplicationName);
+                application.SaveToXml(ConfigFilePath);
+            }
+        }
+
+        private static SSOApplication GetApplication()
+        {
+            // Either source is enough, but ConfigFilePath wins when both are given, so
+            // ApplicationName is then ignored.
+            EnsureAnySwitch("ConfigFilePath", "ApplicationName");
+
+            SSOApplication application = null;
+            if (ArgumentHelper.HasArgument("ConfigFilePath"))
+                application = SSOApplication.LoadFromXml(ConfigFilePath);
+            else
+                application = SSOApplication.LoadFromSSO(ApplicationName);
+
+            return application;
+        }
+
+        private static void EnsureSwitch(string argumentName)
+        {
+            // Only presence is checked; "/ClassPath=" passes with an empty value.
+            if(!ArgumentHelper.HasArgument(argumentName))
+                throw new ApplicationException(string.Format("{0} argument required", argumentName));
+        }
+
+        private static void EnsureAnySwitch(params string[] argumentNames)
+        {
+            foreach (string argument in argumentNames)
+            {
+                if (ArgumentHelper.HasArgument(argument))
+                    return;
+            }
+
+            // Example: with neither switch given the message is "Missing argument: ConfigFilePath,
+            // ApplicationName".
+            throw new ApplicationException(string.Format("Missing argument: {0}", string.Join(", ", argumentNames)));
+        }
+    }
+}
