@@ -60,6 +60,17 @@ namespace SSOConfigTool.Console
 
         private static void ShowUsage()
         {
+            System.Console.WriteLine("Usage: SSOConfigTool.Console <action> <switches>");
+            System.Console.WriteLine("Switches are written -name=value or /name=value; an action takes no value.");
+            System.Console.WriteLine();
+            System.Console.WriteLine("  /SaveToSSO /ConfigFilePath=<file>");
+            System.Console.WriteLine("      Replaces the SSO application of that name with the one in the file.");
+            System.Console.WriteLine("  /CopyFromSSO /ApplicationName=<name> /ConfigFilePath=<file>");
+            System.Console.WriteLine("      Writes the SSO application to the file.");
+            System.Console.WriteLine("  /GenerateClass /ClassPath=<file> /Namespace=<namespace> (/ConfigFilePath=<file> | /ApplicationName=<name>)");
+            System.Console.WriteLine("      Writes a C# class that reads each field's value from SSO.");
+            System.Console.WriteLine("  /GenerateAssembly /AssemblyName=<file> /Namespace=<namespace> (/ConfigFilePath=<file> | /ApplicationName=<name>)");
+            System.Console.WriteLine("      Compiles that class into an assembly.");
         }
     }
 }
