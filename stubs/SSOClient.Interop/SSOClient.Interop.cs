@@ -94,9 +94,10 @@ namespace Microsoft.BizTalk.SSOClient.Interop
 			Store.ValuesOf(app, identifier).Remove();
 			foreach (XElement field in app.Elements("Field").ToList())
 			{
+				string label = (string) field.Attribute("Label");
 				object value;
-				propertyBag.Read((string) field.Attribute("Label"), out value, 0);
-				app.Add(new XElement("Value", new XAttribute("Identifier", identifier), new XAttribute("Label", (string) field.Attribute("Label")),
+				propertyBag.Read(label, out value, 0);
+				app.Add(new XElement("Value", new XAttribute("Identifier", identifier), new XAttribute("Label", label),
 					new XAttribute("Type", value.GetType().FullName), Convert.ToString(value, CultureInfo.InvariantCulture)));
 			}
 			Store.Save(app);
@@ -156,11 +157,12 @@ namespace Microsoft.BizTalk.SSOClient.Interop
 
 		public static XElement Load(string applicationName)
 		{
-			if (!File.Exists(PathOf(applicationName)))
+			string path = PathOf(applicationName);
+			if (!File.Exists(path))
 			{
 				throw new COMException(string.Format("The application {0} does not exist", applicationName), ApplicationNotExists);
 			}
-			return XElement.Load(PathOf(applicationName));
+			return XElement.Load(path);
 		}
 
 		public static List<XElement> LoadAll()
