@@ -123,7 +123,7 @@ namespace SSOConfig
 			SSOPropertyBag pb = new SSOPropertyBag();
 			foreach (Field f in app.Fields)
 			{
-				pb.Setvalue(f.Name, f.ValueObject);
+				pb.SetValue(f.Name, f.ValueObject);
 			}
 
 			try
@@ -169,8 +169,8 @@ namespace SSOConfig
 
 		public bool ApplicationExists(string applicationName)
 		{
-			List<string> exisitingApplications = GetApplications();
-			return exisitingApplications.Contains(applicationName);
+			List<string> existingApplications = GetApplications();
+			return existingApplications.Contains(applicationName);
 		}
 
 		public List<string> GetApplications()

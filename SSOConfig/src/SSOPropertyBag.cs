@@ -24,7 +24,7 @@ namespace SSOConfig
 
 		public void Write(string propName, ref object ptrVar)
 		{
-			// Add throws if the same property is written twice, unlike Setvalue, which overwrites.
+			// Add throws if the same property is written twice, unlike SetValue, which overwrites.
 			PropertyBag.Add(propName, ptrVar);
 		}
 
@@ -42,7 +42,7 @@ namespace SSOConfig
 			return PropertyBag[key];
 		}
 
-		public void Setvalue(string key, object value)
+		public void SetValue(string key, object value)
 		{
 			PropertyBag[key] = value;
 		}

@@ -23,7 +23,7 @@ namespace SSOConfigTool.Console
 
             foreach (string arg in args)
             {
-                // Any switchs passed?                    
+                // Any switches passed?                    
                 if ((arg.StartsWith("-") || arg.StartsWith("/")) && !arg.Equals("/?"))
                 {
                     // String is a switch, so decipher it as a switch=argument pair
