@@ -23,19 +23,19 @@ namespace SSOConfigTool.Console
         /// These getters read the map directly and throw if the switch was not passed, so each is
         /// only read after the matching EnsureSwitch check.
         /// </summary>
-        private static string ConfigFilePath { get { return ArgumentHelper.GetArgument("ConfigFilePath"); } }
-        private static string ClassPath { get { return ArgumentHelper.GetArgument("ClassPath"); } }
-        private static string AssemblyName { get { return ArgumentHelper.GetArgument("AssemblyName"); } }
-        private static string ApplicationName { get { return ArgumentHelper.GetArgument("ApplicationName"); } }
-        private static string Namespace { get { return ArgumentHelper.GetArgument("Namespace"); } }
+        private static string ConfigFilePath { get { return ArgumentHelper.GetArgument(Switches.ConfigFilePath); } }
+        private static string ClassPath { get { return ArgumentHelper.GetArgument(Switches.ClassPath); } }
+        private static string AssemblyName { get { return ArgumentHelper.GetArgument(Switches.AssemblyName); } }
+        private static string ApplicationName { get { return ArgumentHelper.GetArgument(Switches.ApplicationName); } }
+        private static string Namespace { get { return ArgumentHelper.GetArgument(Switches.Namespace); } }
 
         /// <summary>
         /// Action flags are true on presence alone, so "/SaveToSSO=no" still enables the action.
         /// </summary>
-        private static bool SaveToSSO { get { return ArgumentHelper.HasArgument("SaveToSSO"); } }
-        private static bool GenerateClass { get { return ArgumentHelper.HasArgument("GenerateClass"); } }
-        private static bool GenerateAssembly { get { return ArgumentHelper.HasArgument("GenerateAssembly"); } }
-        private static bool CopyFromSSO { get { return ArgumentHelper.HasArgument("CopyFromSSO"); } }
+        private static bool SaveToSSO { get { return ArgumentHelper.HasArgument(Switches.SaveToSSO); } }
+        private static bool GenerateClass { get { return ArgumentHelper.HasArgument(Switches.GenerateClass); } }
+        private static bool GenerateAssembly { get { return ArgumentHelper.HasArgument(Switches.GenerateAssembly); } }
+        private static bool CopyFromSSO { get { return ArgumentHelper.HasArgument(Switches.CopyFromSSO); } }
         
         static void Main(string[] args)
         {
@@ -45,7 +45,7 @@ namespace SSOConfigTool.Console
             // the XML to the store before any generation or copy step reads it.
             if (SaveToSSO)
             {
-                EnsureSwitch("ConfigFilePath");
+                EnsureSwitch(Switches.ConfigFilePath);
 
                 SSOApplication application = SSOApplication.LoadFromXml(ConfigFilePath);
                 application.SaveToSSO();
@@ -53,8 +53,8 @@ namespace SSOConfigTool.Console
 
             if(GenerateClass)
             {
-                EnsureSwitch("ClassPath");
-                EnsureSwitch("Namespace");
+                EnsureSwitch(Switches.ClassPath);
+                EnsureSwitch(Switches.Namespace);
                 
                 SSOApplication application = GetApplication();
                 ConfigTool.GenerateClass(application, Namespace, ClassPath);
@@ -62,8 +62,8 @@ namespace SSOConfigTool.Console
 
             if(GenerateAssembly)
             {
-                EnsureSwitch("AssemblyName");
-                EnsureSwitch("Namespace");
+                EnsureSwitch(Switches.AssemblyName);
+                EnsureSwitch(Switches.Namespace);
 
                 SSOApplication application = GetApplication();
                 ConfigTool.GenerateAssembly(application, Namespace, AssemblyName);
@@ -71,8 +71,8 @@ namespace SSOConfigTool.Console
 
             if (CopyFromSSO)
             {
-                EnsureSwitch("ApplicationName");
-                EnsureSwitch("ConfigFilePath");
+                EnsureSwitch(Switches.ApplicationName);
+                EnsureSwitch(Switches.ConfigFilePath);
 
                 SSOApplication application = SSOApplication.LoadFromSSO(ApplicationName);
                 application.SaveToXml(ConfigFilePath);
@@ -83,10 +83,10 @@ namespace SSOConfigTool.Console
         {
             // Either source is enough, but ConfigFilePath wins when both are given, so
             // ApplicationName is then ignored.
-            EnsureAnySwitch("ConfigFilePath", "ApplicationName");
+            EnsureAnySwitch(Switches.ConfigFilePath, Switches.ApplicationName);
 
             SSOApplication application = null;
-            if (ArgumentHelper.HasArgument("ConfigFilePath"))
+            if (ArgumentHelper.HasArgument(Switches.ConfigFilePath))
                 application = SSOApplication.LoadFromXml(ConfigFilePath);
             else
                 application = SSOApplication.LoadFromSSO(ApplicationName);
