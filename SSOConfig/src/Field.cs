@@ -117,7 +117,7 @@ namespace SSOConfig
 
 			try
 			{
-				object o = Convert.ChangeType(this.Value, t);
+				Convert.ChangeType(this.Value, t);
 			}
 			catch (Exception ex)
 			{

@@ -30,7 +30,6 @@ namespace SSOConfig
 
 		public void Read(string propName, out object ptrVar, int errorLog)
 		{
-			ptrVar = null;
 			// An unknown name throws KeyNotFoundException rather than returning null.
 			ptrVar = PropertyBag[propName];
 		}
